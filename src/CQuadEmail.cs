@@ -192,7 +192,7 @@ namespace hs_client_quad_email
                                 popupEmail.onDesignData(reader);
                                 break;
                             case "popup_pin":
-                                popupPIN = new CPopupPIN();
+                                popupPIN = CPopupPIN._item;
                                 popupPIN.onDesignData(reader);
                                 break;
                             case "popup_server":
@@ -412,9 +412,7 @@ namespace hs_client_quad_email
                 w.WriteEndDocument();
                 w.Close();
 
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written XML, so the upload may carry trailing zero bytes.
-                CQuadEnvironment._item.uploadUserDef(myId, mem.GetBuffer());
+                CQuadEnvironment._item.uploadUserDef(myId, mem.ToArray());
             }
             catch (Exception e)
             {

@@ -2,6 +2,12 @@ namespace hs_client_quad_email
 {
     using System;
 
+    enum ServerProtocolType
+    {
+        POP3,
+        IMAP
+    }
+
     class ServerProtocol
     {
         public ServerProtocolType type;
