@@ -502,8 +502,9 @@ namespace hs_client_quad_email
 
         private void callClose()
         {
-            // Closing does not call myOnClose. Only deleting reports back to the caller.
             Visibility = System.Windows.Visibility.Collapsed;
+            if (myOnClose != null)
+                myOnClose(myEmail);
         }
 
 

@@ -596,6 +596,7 @@ namespace hs_client_quad_email
             }
             CTastatur._item.hide();
             CPopupPIN._item.hide();
+            myPinVisible = false;
         }
         public void show(int _pos)
         {

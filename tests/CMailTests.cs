@@ -86,12 +86,16 @@ namespace tests
             Assert.Equal(new[] { "del", "new+att", null }, acc.getDisplayList().Select(row => row._icon));
             Assert.Equal(hello.Sender + ": Hello", acc.getDisplayList()[2]._text);
 
-            // the next receive finds nothing new
+            // the next receive finds nothing new; a locked account is left to the receive that holds it
             acc.EmailList[0].DeleteFlag = false;
             events.Clear();
             scanAll(list, 200);
             Assert.Equal(new[] { "before True 1", "after False" }, events);
             Assert.Equal(3, acc.EmailList.Count);
+
+            acc.Lock = true;
+            scanAll(list, 200);
+            Assert.Equal(2, events.Count);
         }
 
         [Fact]
@@ -123,11 +127,12 @@ namespace tests
         }
 
         [Fact]
-        public void a_refused_login_is_logged_and_keeps_the_emails()
+        public void the_log_holds_each_email_and_a_refused_login_which_keeps_the_emails()
         {
             String logPath = Path.GetTempFileName();
             CMailClient.logPath = logPath;
             CMailClient.logEnable = true;
+            CMailClient.logEmail = true;
             try
             {
                 CEmailAccount acc = serverAccount("IMAP", "imap");
@@ -139,11 +144,13 @@ namespace tests
 
                 Assert.Same(emails, acc.EmailList);
                 Assert.False(acc.Lock);
+                Assert.Contains("imap: e-mail from \"Alice\" <alice@example.com>, Hello, ", File.ReadAllText(logPath));
                 Assert.Contains("imap: error:", File.ReadAllText(logPath));
             }
             finally
             {
                 CMailClient.logEnable = false;
+                CMailClient.logEmail = false;
                 File.Delete(logPath);
             }
         }

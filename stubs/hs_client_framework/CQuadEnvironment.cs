@@ -84,7 +84,7 @@ namespace hs_client_framework
 
     /// <summary>
     /// The host's on-screen keyboard. Here the desktop keyboard types into the focused field, so
-    /// the stand-in only keeps and logs whether the keyboard is shown.
+    /// the stand-in only logs when the keyboard is shown or hidden.
     /// </summary>
     public class CTastatur
     {
@@ -100,17 +100,13 @@ namespace hs_client_framework
             }
         }
 
-        public bool _visible;
-
         public void show()
         {
-            _visible = true;
             CLog.logInfo("keyboard shown");
         }
 
         public void hide()
         {
-            _visible = false;
             CLog.logInfo("keyboard hidden");
         }
     }
