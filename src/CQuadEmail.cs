@@ -103,10 +103,19 @@ namespace hs_client_quad_email
         }
         public void onHaltPlugin()
         {
-            // Thread.Abort stops any scan in progress when the plugin halts.
+            // Thread.Abort stops any scan in progress when the plugin halts, and the timers stop
+            // until a view starts them again.
             if (myAccountList.ScanThread != null)
             {
                 myAccountList.ScanThread.Abort();
+            }
+            if (scanAccountTimer != null)
+            {
+                scanAccountTimer.Stop();
+            }
+            if (closeAccountTimer != null)
+            {
+                closeAccountTimer.Stop();
             }
         }
 
@@ -939,9 +948,8 @@ namespace hs_client_quad_email
         void onSetupAccount(int _clickLine)
         {
             // A click one past the last account (_clickLine == Count) stands for the "new account"
-            // row, which is offered only while there are fewer than five accounts. With five
-            // accounts that row falls through to GetAccount(Count).
-            if (_clickLine <= myAccountList.myItemList.Count)
+            // row, which is offered only while there are fewer than five accounts.
+            if ((_clickLine < myAccountList.myItemList.Count) || ((_clickLine == myAccountList.myItemList.Count) && (myAccountList.myItemList.Count < 5)))
             {
                 if (_clickLine == myAccountList.myItemList.Count && myAccountList.myItemList.Count < 5)
                 {
