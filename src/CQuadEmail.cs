@@ -951,7 +951,7 @@ namespace hs_client_quad_email
             // row, which is offered only while there are fewer than five accounts.
             if ((_clickLine < myAccountList.myItemList.Count) || ((_clickLine == myAccountList.myItemList.Count) && (myAccountList.myItemList.Count < 5)))
             {
-                if (_clickLine == myAccountList.myItemList.Count && myAccountList.myItemList.Count < 5)
+                if (_clickLine == myAccountList.myItemList.Count)
                 {
                     selectedAccount = new CEmailAccount();
                     // AccountState 1 means a new account that onSetupOk appends; 0 edits an
