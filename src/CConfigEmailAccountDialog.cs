@@ -89,8 +89,8 @@ namespace hs_client_quad_email
             Canvas mainCanvas = CQuadEnvironment._item.mainCanvas;
             Width      = mainCanvas.Width;
             Height     = mainCanvas.Height;
-            SetValue(Canvas.TopProperty, (double)0.0);
-            SetValue(Canvas.LeftProperty, (double)0.0);
+            SetValue(Canvas.TopProperty, 0.0);
+            SetValue(Canvas.LeftProperty, 0.0);
             Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
             Canvas baseCanvas = new Canvas();

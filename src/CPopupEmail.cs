@@ -115,46 +115,39 @@ namespace hs_client_quad_email
                                     break;
                                 case "btn_ok":
                                     {
-                                        CButtonData newBtn = new CButtonData(_xml);
-                                        myBtnOkData = newBtn;
+                                        myBtnOkData = new CButtonData(_xml);
                                     }
                                     break;
                                 case "btn_del":
                                     {
-                                        CButtonData newBtn = new CButtonData(_xml);
-                                        myBtnDelData = newBtn;
+                                        myBtnDelData = new CButtonData(_xml);
                                     }
                                     break;
                                 // The element name starts with an underscore, so a layout must use
                                 // "_btn_header" for the header button to be created.
                                 case "_btn_header":
                                     {
-                                        CButtonData newBtn = new CButtonData(_xml);
-                                        myBtnHeaderData = newBtn;
+                                        myBtnHeaderData = new CButtonData(_xml);
                                     }
                                     break;
                                 case "btn_up":
                                     {
-                                        CButtonData newBtn = new CButtonData(_xml);
-                                        myBtnUpData = newBtn;
+                                        myBtnUpData = new CButtonData(_xml);
                                     }
                                     break;
                                 case "btn_down":
                                     {
-                                        CButtonData newBtn = new CButtonData(_xml);
-                                        myBtnDownData = newBtn;
+                                        myBtnDownData = new CButtonData(_xml);
                                     }
                                     break;
                                 case "header":
                                     {
-                                        CTextData newText = new CTextData(_xml);
-                                        myHeaderData = newText;
+                                        myHeaderData = new CTextData(_xml);
                                     }
                                     break;
                                 case "body":
                                     {
-                                        CTextData newText = new CTextData(_xml);
-                                        myBodyListData.Add(newText);
+                                        myBodyListData.Add(new CTextData(_xml));
                                     }
                                     break;
                             }
@@ -175,8 +168,8 @@ namespace hs_client_quad_email
                 double myL = Canvas.GetLeft(((Canvas)_quad.Parent)) + (_quad.Width - myWidth) / 2;
                 double myT = Canvas.GetTop(((Canvas)_quad.Parent)) + (_quad.Height - myHeight) / 2;
 
-                baseCanvas.SetValue(Canvas.TopProperty, (double)myT);
-                baseCanvas.SetValue(Canvas.LeftProperty, (double)myL);
+                baseCanvas.SetValue(Canvas.TopProperty, myT);
+                baseCanvas.SetValue(Canvas.LeftProperty, myL);
 
                 if (myHeader != null)
                     myHeader._text = CTranslate.translate("#waiting_email");
@@ -361,10 +354,10 @@ namespace hs_client_quad_email
                     myBodyList[i].setMultilineText(text, null);
                 }
 
-                myBtnUp._active     = (topBodyPos > 0) ? true : false;
+                myBtnUp._active     = (topBodyPos > 0);
                 // Down is only active while a further page exists. With 10 entries, which is 9
                 // slices, and 3 controls, the last start is 6.
-                myBtnDown._active   = (topBodyPos < sliceList.Count - myBodyList.Count - 1) ? true : false;
+                myBtnDown._active   = (topBodyPos < sliceList.Count - myBodyList.Count - 1);
             }
             catch (Exception e)
             {
@@ -416,8 +409,8 @@ namespace hs_client_quad_email
             {                
                 Width   = CQuadEnvironment._item.mainCanvas.Width;
                 Height  = CQuadEnvironment._item.mainCanvas.Height;
-                SetValue(Canvas.TopProperty, (double)0.0);
-                SetValue(Canvas.LeftProperty, (double)0.0);
+                SetValue(Canvas.TopProperty, 0.0);
+                SetValue(Canvas.LeftProperty, 0.0);
                 // The full-screen canvas is transparent but has a background, so it still receives
                 // touches and blocks the controls underneath it.
                 Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
@@ -425,8 +418,8 @@ namespace hs_client_quad_email
                 baseCanvas = new Canvas();
                 baseCanvas.Width = myWidth;
                 baseCanvas.Height = myHeight;
-                baseCanvas.SetValue(Canvas.TopProperty, (double)0.0);
-                baseCanvas.SetValue(Canvas.LeftProperty,(double)0.0);
+                baseCanvas.SetValue(Canvas.TopProperty, 0.0);
+                baseCanvas.SetValue(Canvas.LeftProperty,0.0);
 
                 // Hintergrundbild
                 if (myBgIcon != null)

@@ -195,12 +195,10 @@ namespace hs_client_quad_email
                             switch (_xml.Name)
                             {
                                 case "click":
-                                    CPopupClickAreaData newArea = new CPopupClickAreaData(_xml);
-                                    listClickData.Add(newArea);
+                                    listClickData.Add(new CPopupClickAreaData(_xml));
                                     break;
                                 case "text":
-                                    CTextData newText = new CTextData(_xml);
-                                    myStack.Add(newText);
+                                    myStack.Add(new CTextData(_xml));
                                     break;
                                 case "display":
                                     myDisplayData = new CTextData(_xml);
@@ -315,8 +313,8 @@ namespace hs_client_quad_email
                 
                 Width           = CQuadEnvironment._item.mainCanvas.Width;
                 Height          = CQuadEnvironment._item.mainCanvas.Height;
-                SetValue(Canvas.TopProperty, (double)0.0);
-                SetValue(Canvas.LeftProperty, (double)0.0);
+                SetValue(Canvas.TopProperty, 0.0);
+                SetValue(Canvas.LeftProperty, 0.0);
                 Background      = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
                 // Centres the dialog over displayCanvas, the same way as the e-mail popup.
@@ -326,8 +324,8 @@ namespace hs_client_quad_email
                 baseCanvas = new Canvas();
                 baseCanvas.Width = myWidth;
                 baseCanvas.Height = myHeight;
-                baseCanvas.SetValue(Canvas.TopProperty, (double)myT);
-                baseCanvas.SetValue(Canvas.LeftProperty, (double)myL);
+                baseCanvas.SetValue(Canvas.TopProperty, myT);
+                baseCanvas.SetValue(Canvas.LeftProperty, myL);
 
                 // Hintergrundbild
                 bgIcon = CIconVector.create(myBgIcon, myWidth, myHeight, baseCanvas);

@@ -88,7 +88,7 @@ namespace hs_client_quad_email
             myAccountList.myOnAfterReceive = new DelegateOnAccountEvent(onAfterReceive);
         }
         //------------------------------------
-        //------ Framework inetface ----------
+        //------ Framework interface ----------
         //------------------------------------
         public void init(int _id, string _titel)
         {
@@ -220,8 +220,7 @@ namespace hs_client_quad_email
                 XmlReader reader = XmlReader.Create(new MemoryStream(_data));
                 reader.MoveToContent();
 
-                String cs = null;
-                cs = reader.GetAttribute("userdefine");
+                String cs = reader.GetAttribute("userdefine");
                 if (cs != null)
                 {
                     myUserDefine = Boolean.Parse(cs);
@@ -372,11 +371,10 @@ namespace hs_client_quad_email
                                             }
                                             else
                                             {
-                                                CEmailAccount acc = null;
-                                                acc = myAccountList.GetAccount(reader.GetAttribute("accountname"));
+                                                CEmailAccount acc = myAccountList.GetAccount(reader.GetAttribute("accountname"));
                                                 if (acc != null)
-                                                {                                                    
-                                                    myAccountList.GetAccount(reader.GetAttribute("accountname")).onUserDefData(reader, false);
+                                                {
+                                                    acc.onUserDefData(reader, false);
                                                 }
                                             }
                                         } break;
@@ -772,20 +770,19 @@ namespace hs_client_quad_email
                 CEmailAccount acc = myAccountList.GetAccount(_pos);
                 if (acc.Active == true)
                 {
-                    selectedAccount = myAccountList.GetAccount(_pos);
+                    selectedAccount = acc;
                     CheckPIN_ShowAccount(selectedAccount);
                 }
             }
         }
         void ShowAccount()
         {
-            bool HasNewMail = false;
-            HasNewMail = selectedAccount.HasNewMail();
+            bool hasNewMail = selectedAccount.HasNewMail();
 
             // Setting LastVisit can change HasNewMail. It is compared before and after, so the tag
             // is cleared only when opening the account acknowledged the new mail.
             selectedAccount.LastVisit = System.DateTime.Now;
-            if (HasNewMail != selectedAccount.HasNewMail())
+            if (hasNewMail != selectedAccount.HasNewMail())
             {
                 SendDPT(selectedAccount);
             }
