@@ -165,11 +165,11 @@ namespace hs_client_quad_email
 
                 // Centres the popup over _quad in the coordinates of its parent. For example, a
                 // quad 400 wide with a popup 300 wide gives the parent's left plus 50.
-                double myL = Canvas.GetLeft(((Canvas)_quad.Parent)) + (_quad.Width - myWidth) / 2;
-                double myT = Canvas.GetTop(((Canvas)_quad.Parent)) + (_quad.Height - myHeight) / 2;
+                double left = Canvas.GetLeft(((Canvas)_quad.Parent)) + (_quad.Width - myWidth) / 2;
+                double top = Canvas.GetTop(((Canvas)_quad.Parent)) + (_quad.Height - myHeight) / 2;
 
-                baseCanvas.SetValue(Canvas.TopProperty, myT);
-                baseCanvas.SetValue(Canvas.LeftProperty, myL);
+                baseCanvas.SetValue(Canvas.TopProperty, top);
+                baseCanvas.SetValue(Canvas.LeftProperty, left);
 
                 if (myHeader != null)
                     myHeader._text = CTranslate.translate("#waiting_email");

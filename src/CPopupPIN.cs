@@ -23,7 +23,7 @@ namespace hs_client_quad_email
         {
             get
             {
-                return _pin;
+                return myPin;
             }
         }
 
@@ -35,7 +35,7 @@ namespace hs_client_quad_email
         public void AddDigit(String _digit)
         {
             if (pin.Length < 4)
-                _pin += _digit;
+                myPin += _digit;
 
             if (pin.Length == 4)
                 if (myOnPIN != null)
@@ -44,13 +44,13 @@ namespace hs_client_quad_email
 
         public void Delete()
         {
-            if (_pin.Length > 0)
-                _pin = _pin.Substring(0, (_pin.Length - 1));
+            if (myPin.Length > 0)
+                myPin = myPin.Substring(0, (myPin.Length - 1));
         }
 
         public void Clear()
         {
-            _pin = "";
+            myPin = "";
         }
 
         /// <summary>
@@ -58,12 +58,12 @@ namespace hs_client_quad_email
         /// </summary>
         public override String ToString()
         {
-            String _value = "";
+            String value = "";
 
             for (int i = 0; i < pin.Length; i++)
-                _value += "*";
+                value += "*";
 
-            return _value;
+            return value;
         }
 
         public bool IsComplete()
@@ -71,7 +71,7 @@ namespace hs_client_quad_email
             return (pin.Length == 4);
         }
 
-        private String _pin = "";
+        private String myPin = "";
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ namespace hs_client_quad_email
         public List<CPopupClickArea> listClick;
         public List<CPopupClickAreaData> listClickData;
 
-        public List<CTextData> myStack;
+        public List<CTextData> myTextListData;
 
         Canvas baseCanvas;
         CIconVector bgIcon;
@@ -124,7 +124,7 @@ namespace hs_client_quad_email
         {
             listClick     = new List<CPopupClickArea>();
             listClickData = new List<CPopupClickAreaData>();
-            myStack = new List<CTextData>();
+            myTextListData = new List<CTextData>();
 
             this.Visibility = System.Windows.Visibility.Collapsed;
         }
@@ -198,7 +198,7 @@ namespace hs_client_quad_email
                                     listClickData.Add(new CPopupClickAreaData(_xml));
                                     break;
                                 case "text":
-                                    myStack.Add(new CTextData(_xml));
+                                    myTextListData.Add(new CTextData(_xml));
                                     break;
                                 case "display":
                                     myDisplayData = new CTextData(_xml);
@@ -318,14 +318,14 @@ namespace hs_client_quad_email
                 Background      = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
 
                 // Centres the dialog over displayCanvas, the same way as the e-mail popup.
-                double myL = Canvas.GetLeft(((Canvas)displayCanvas.Parent)) + (displayCanvas.Width - myWidth) / 2;
-                double myT = Canvas.GetTop(((Canvas)displayCanvas.Parent)) + (displayCanvas.Height - myHeight) / 2;
+                double left = Canvas.GetLeft(((Canvas)displayCanvas.Parent)) + (displayCanvas.Width - myWidth) / 2;
+                double top = Canvas.GetTop(((Canvas)displayCanvas.Parent)) + (displayCanvas.Height - myHeight) / 2;
 
                 baseCanvas = new Canvas();
                 baseCanvas.Width = myWidth;
                 baseCanvas.Height = myHeight;
-                baseCanvas.SetValue(Canvas.TopProperty, myT);
-                baseCanvas.SetValue(Canvas.LeftProperty, myL);
+                baseCanvas.SetValue(Canvas.TopProperty, top);
+                baseCanvas.SetValue(Canvas.LeftProperty, left);
 
                 // Hintergrundbild
                 bgIcon = CIconVector.create(myBgIcon, myWidth, myHeight, baseCanvas);
@@ -334,7 +334,7 @@ namespace hs_client_quad_email
                 MouseLeftButtonUp += new MouseButtonEventHandler(this_MouseLeftButtonUp);
                 MouseLeave += new MouseEventHandler(this_MouseLeave);
 
-                foreach (CTextData listItem in myStack)
+                foreach (CTextData listItem in myTextListData)
                    CText.create(listItem, baseCanvas);
 
                 myDisplay   = CText.create(myDisplayData, baseCanvas);

@@ -64,7 +64,7 @@ namespace hs_client_quad_email
         private int scanInterval = 0;
 
         CEmailAccountList myAccountList = null;
-        private CQuadListe lstAccount = null;
+        private CQuadListe lstEmail = null;
         CEmailAccount selectedAccount = null;
 
         CEmailAccount myRefreshAccount = null;
@@ -805,10 +805,10 @@ namespace hs_client_quad_email
                 txtListHeader._text = acc.AccountName;
             }
         
-            lstAccount = new CQuadListe();
-            lstAccount.show(myDisplay, false, null, false, true);
+            lstEmail = new CQuadListe();
+            lstEmail.show(myDisplay, false, null, false, true);
 
-            lstAccount.setDataList(acc.getDisplayList(), 0,
+            lstEmail.setDataList(acc.getDisplayList(), 0,
                 new CQuadListe.DelegateOnClickCallback(onDisplayEmail),
                 null,true);
         }
@@ -830,10 +830,10 @@ namespace hs_client_quad_email
                 btnListBack = null;
             }
 
-            if (lstAccount != null)
+            if (lstEmail != null)
             {
-                lstAccount.clear(myDisplay);
-                lstAccount = null;
+                lstEmail.clear(myDisplay);
+                lstEmail = null;
             }
         }
         void ShowConfigTouch()
@@ -1029,7 +1029,7 @@ namespace hs_client_quad_email
                     // After an e-mail is opened it counts as read. The list is rebuilt at the same
                     // top line so the scroll position is kept.
                     curr.IsNewEmail = false;
-                    lstAccount.setDataList(selectedAccount.getDisplayList(), _topLine,
+                    lstEmail.setDataList(selectedAccount.getDisplayList(), _topLine,
                         new CQuadListe.DelegateOnClickCallback(onDisplayEmail),
                         null,true);
                 }
