@@ -118,8 +118,16 @@ namespace hs_client_quad_email
         }
 
         /// <summary>
+        /// A user-defined list takes new accounts while it holds fewer than 5.
+        /// </summary>
+        public bool CanAddAccount()
+        {
+            return UserDefine && (myItemList.Count < 5);
+        }
+
+        /// <summary>
         /// Drops the accounts flagged for deletion that no receive holds, then draws a row for
-        /// each account. In setup, a user-defined list of fewer than 5 accounts gets one more row
+        /// each account. In setup, a list that can add an account gets one more row
         /// for a new account, which reports the account count.
         /// </summary>
         public void Show(Canvas _display, CAccountFrameData _frameData, bool _isSetup,
@@ -136,7 +144,7 @@ namespace hs_client_quad_email
                     acc.Frame.RefreshButton._active = !acc.Lock;
             }
 
-            if (_isSetup && UserDefine && (myItemList.Count < 5))
+            if (_isSetup && CanAddAccount())
             {
                 myNewFrame = new CAccountFrame(_frameData, _display, myItemList.Count, iconSetupNew, "", _onClick, null);
             }

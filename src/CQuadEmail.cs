@@ -945,8 +945,8 @@ namespace hs_client_quad_email
         void onSetupAccount(int _clickLine)
         {
             // A click one past the last account (_clickLine == Count) stands for the "new account"
-            // row, which is offered only while there are fewer than five accounts.
-            if ((_clickLine < myAccountList.myItemList.Count) || ((_clickLine == myAccountList.myItemList.Count) && (myAccountList.myItemList.Count < 5)))
+            // row, which is offered only while the list can add an account.
+            if ((_clickLine < myAccountList.myItemList.Count) || ((_clickLine == myAccountList.myItemList.Count) && myAccountList.CanAddAccount()))
             {
                 if (_clickLine == myAccountList.myItemList.Count)
                 {
